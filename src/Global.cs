@@ -264,7 +264,7 @@ namespace OmniCrawler
                         if (isFileOpen[k]) continue;
 
                         LocalFileDetails fileDetails = fileList[k].Value;
-                        fileDetails.diskPath = fileDetails.diskPath.Replace('/', '\\');
+                        fileDetails.diskPath = fileDetails.diskPath.Replace('/', Path.DirectorySeparatorChar);
                         FileStream fs = null;
                         try
                         {
@@ -367,6 +367,15 @@ namespace OmniCrawler
                     {
                         fileName = Worker.dummyIndexFile_1;
                     }
+                }
+
+                // start host links whose file hasn't been stored locally point to the local page 404 for internal links
+                link.isProcessed = File.Exists(localRoot + uriAbs.Authority + pathWOfilename + Worker.AppendHTMLtailToFile(fileName));
+                if (!link.isProcessed)
+                {
+                    uriAbs = new Uri(uriReferer.Scheme + Uri.SchemeDelimiter + startHost + "/" + "MyPage404int.html", UriKind.Absolute);
+                    pathWOfilename = "/";
+                    fileName = "MyPage404int.html";
                 }
 
                 // complement httpAuthority+dir+file to get the final offline Uri
@@ -666,7 +675,7 @@ namespace OmniCrawler
                 private static bool CreateDirectoryDISK(string localFullpath)
                 {
                     // before writing any file _create all necessary local directories_ (for this Worker!)
-                    int indexWin = localFullpath.LastIndexOf('\\');      // windows path uses back slash
+                    int indexWin = localFullpath.LastIndexOf(Path.DirectorySeparatorChar);      // windows path uses back slash
                     string local = localFullpath.Substring(0, indexWin);    // local = .... to the last back slash
                     try
                     {
@@ -957,6 +966,7 @@ namespace OmniCrawler
 
                             // remember the index name if it exists
                             lastDiscoveredIndexFilename = refilename;
+                            PutInto_IndexFileNames_List(ExtractPathAndFilename(new Uri(urlProbe)));
 
                             break;                                          // target URL found
                         }
@@ -1244,7 +1254,7 @@ namespace OmniCrawler
                     // _NOW_ WE CAN CREATE THE FILE, because file path and file content are known!
 
                     // 2.1) convert 'diskPath' to a windows path
-                    diskPath = diskPath.Replace('/', '\\');
+                    diskPath = diskPath.Replace('/', Path.DirectorySeparatorChar);
 
                     // if user aborts, terminate immediately
                     if (CheckUserAbort()) { state = WorkerState.completingNOK; return; }
@@ -1418,7 +1428,7 @@ namespace OmniCrawler
                 allowedExtensions = option_allowedExtensions.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 
                 // re-append the removed last escape path char since it is needed later especially if we are working with the root folder only
-                if (!localRootWindows.EndsWith("\\")) localRootWindows += "\\";
+                if (!localRootWindows.EndsWith(Path.DirectorySeparatorChar.ToString())) localRootWindows += Path.DirectorySeparatorChar;
                 localRoot = localRootWindows.Replace('\\', '/');
 
                 ObtainLocalRootFolder();
@@ -1593,7 +1603,7 @@ namespace OmniCrawler
 	            page404 += "</body></html>";
                 string filename = isExtern ? "MyPage404ext.html" : "MyPage404int.html";
                 Directory.CreateDirectory(localRootWindows + startHost);
-                File.WriteAllText(localRootWindows + startHost + "\\" + filename, page404);
+                File.WriteAllText(localRootWindows + startHost + Path.DirectorySeparatorChar + filename, page404);
             }
         } // internal class WebCrawler
     } // = OmniCrawler.Global
