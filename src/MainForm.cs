@@ -82,7 +82,9 @@ namespace OmniCrawler
         // SURF START LINK
         private void LinkLabelSurfstart_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
-            Process.Start(linkLabelSurfstart.Text);
+            // Mono's shell execute doesn't reach xdg-open on Linux, thus ask for it by name
+            if (Environment.OSVersion.Platform == PlatformID.Unix) Process.Start("xdg-open", linkLabelSurfstart.Text);
+            else Process.Start(linkLabelSurfstart.Text);
         }
 
         //--------------------------------------------------------------------------
