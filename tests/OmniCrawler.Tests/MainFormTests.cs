@@ -24,7 +24,7 @@ namespace OmniCrawler.Tests
                 Assert.True(File.Exists(Path.Combine(TestSite.Host, "img", "bg.png")));
                 Assert.True(File.Exists(Path.Combine(TestSite.Host, "MyPage404ext.html")));
                 Assert.True(File.Exists(Path.Combine(TestSite.Host, "MyPage404int.html")));
-                Assert.Contains("\tindex.html", form.Controls["textBoxLog"].Text.Replace("/", ""));
+                Assert.Contains("\t/index.html", form.Controls["textBoxLog"].Text);
                 Assert.Contains("Done!", form.Controls["textBoxLog"].Text);
                 Assert.Equal(Path.Combine(TestSite.Host, "index.html"), new Uri(form.Controls["linkLabelSurfstart"].Text).LocalPath);
                 Assert.True(form.Controls["buttonStart"].Enabled);
