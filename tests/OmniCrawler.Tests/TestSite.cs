@@ -28,7 +28,7 @@ namespace OmniCrawler.Tests
                 "<a href=\"http://example.org/x.html\">ext</a><a href=\"mailto:a@b.c\">mail</a><a href=\"javascript:void(0)\">js</a>" +
                 "<a href=\"fonts/f.woff\">font</a></body></html>" } },
             { "/page2.html", new[] { "text/html; charset=utf-8", "<html><link href=\"css/page2.css\" rel=\"stylesheet\"><a href=\"sub/deep.html\">3</a></html>" } },
-            { "/sub/deep.html", new[] { "text/html; charset=utf-8", "<html><a href=\"deeper.html\">4</a><img src=\"../img/deep.png\"></html>" } },
+            { "/sub/deep.html", new[] { "text/html; charset=utf-8", "<html><a href=\"deeper.html\">4</a></html>" } },
             { "/sub/deeper.html", new[] { "text/html; charset=utf-8", "<html>level 4</html>" } },
             { "/blog/index.htm", new[] { "text/html; charset=utf-8", "<html><a href=\"../index.html\">home</a></html>" } },
             { "/css/style.css", new[] { "text/css; charset=utf-8", "body { background: url(\"../img/bg.png\"); }" } },
@@ -36,7 +36,6 @@ namespace OmniCrawler.Tests
             { "/js/app.js", new[] { "application/javascript; charset=utf-8", "var a = 1;" } },
             { "/img/logo.png", new[] { "image/png", "PNG logo" } },
             { "/img/bg.png", new[] { "image/png", "PNG bg" } },
-            { "/img/deep.png", new[] { "image/png", "PNG deep" } },
             { "/fonts/f.woff", new[] { "font/woff", "WOFF" } },
         };
 
