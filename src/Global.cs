@@ -342,7 +342,7 @@ namespace OmniCrawler
 
                 if (link.isExternal)        // externals point to the local page 404 for external links
                 {
-                    link.urlAbs = uriReferer.Scheme + Uri.SchemeDelimiter + startHost + "/" + "MyPage404ext.html";
+                    link.urlAbs = uriReferer.Scheme + Uri.SchemeDelimiter + uriReferer.Authority + "/" + "MyPage404ext.html";
                 }
                 Uri uriAbs = new Uri(link.urlAbs, UriKind.Absolute);
 
@@ -370,10 +370,10 @@ namespace OmniCrawler
                 }
 
                 // start host links whose file hasn't been stored locally point to the local page 404 for internal links
-                link.isProcessed = File.Exists(localRoot + uriAbs.Authority + pathWOfilename + Worker.AppendHTMLtailToFile(fileName));
+                link.isProcessed = File.Exists(localRoot + uriAbs.Host + Uri.UnescapeDataString(pathWOfilename + Worker.AppendHTMLtailToFile(fileName)));
                 if (!link.isProcessed)
                 {
-                    uriAbs = new Uri(uriReferer.Scheme + Uri.SchemeDelimiter + startHost + "/" + "MyPage404int.html", UriKind.Absolute);
+                    uriAbs = new Uri(uriReferer.Scheme + Uri.SchemeDelimiter + uriReferer.Authority + "/" + "MyPage404int.html", UriKind.Absolute);
                     pathWOfilename = "/";
                     fileName = "MyPage404int.html";
                 }
@@ -675,8 +675,8 @@ namespace OmniCrawler
                 private static bool CreateDirectoryDISK(string localFullpath)
                 {
                     // before writing any file _create all necessary local directories_ (for this Worker!)
-                    int indexWin = localFullpath.LastIndexOf(Path.DirectorySeparatorChar);      // windows path uses back slash
-                    string local = localFullpath.Substring(0, indexWin);    // local = .... to the last back slash
+                    int indexWin = localFullpath.LastIndexOf(Path.DirectorySeparatorChar);      // path uses the platform's separator
+                    string local = localFullpath.Substring(0, indexWin);    // local = .... to the last path separator
                     try
                     {
                         Directory.CreateDirectory(local);
@@ -857,7 +857,7 @@ namespace OmniCrawler
                 {
                     Uri uriAbs = new Uri(urlAbs, UriKind.Absolute);
                     PathAndFilename pf = ExtractPathAndFilename(uriAbs);
-                    string surfstartUrl = Uri.UriSchemeFile + Uri.SchemeDelimiter + localRoot + uriAbs.Authority + pf.pathWOfilename +
+                    string surfstartUrl = Uri.UriSchemeFile + Uri.SchemeDelimiter + localRoot + uriAbs.Host + pf.pathWOfilename +
                                              AppendHTMLtailToFile(pf.fileName) + uriAbs.Query + uriAbs.Fragment;
                     return surfstartUrl;
                 }
@@ -891,7 +891,7 @@ namespace OmniCrawler
 
                     // 3) since we get here, the filepath string with allowed extension is filled
                     // with a useful value; thus save the whole path to the file's diskPath
-                    string diskPath = localRoot + uriAbs.Authority + pf.pathWOfilename + AppendHTMLtailToFile(fileName);
+                    string diskPath = localRoot + uriAbs.Host + Uri.UnescapeDataString(pf.pathWOfilename + AppendHTMLtailToFile(fileName));
                     return diskPath;
 
                 }
@@ -936,7 +936,7 @@ namespace OmniCrawler
 
                         // build URL and prepare WebRequest for testing if index filename works for the URL
                         urlProbe = pathApp + refilename + queryApp;
-                        httpRequest = (HttpWebRequest)WebRequest.CreateHttp(Uri.EscapeUriString(urlProbe));   // system (default) proxy is supposed
+                        httpRequest = (HttpWebRequest)WebRequest.CreateHttp(urlProbe);   // system (default) proxy is supposed
                         if (httpRequest == null)
                         {
                             state = WorkerState.completingNOK;
@@ -997,7 +997,7 @@ namespace OmniCrawler
                     downloadResult = newStruct_DownloadResult();
 
                     // BUILD URL, build and prepare WebRequest for 1st stage clone program: Validate HTTP request
-                    httpRequest = (HttpWebRequest)WebRequest.CreateHttp(Uri.EscapeUriString(urlAbs));   // system (default) proxy is supposed
+                    httpRequest = (HttpWebRequest)WebRequest.CreateHttp(urlAbs);   // system (default) proxy is supposed
                     if (httpRequest == null)
                     {
                         state = WorkerState.completingNOK;
@@ -1088,7 +1088,7 @@ namespace OmniCrawler
                     downloadResult = newStruct_DownloadResult();
 
                     // BUILD URL, build and prepare WebRequest for 2nd stage clone program: download by GET
-                    httpRequest = (HttpWebRequest)WebRequest.CreateHttp(Uri.EscapeUriString(urlAbs));   // system (default) proxy is supposed
+                    httpRequest = (HttpWebRequest)WebRequest.CreateHttp(urlAbs);   // system (default) proxy is supposed
                     if (httpRequest == null)
                     {
                         state = WorkerState.completingNOK;
@@ -1138,7 +1138,17 @@ namespace OmniCrawler
                     Encoding contentEncoding;
                     string characterSet = httpResponse.CharacterSet;
                     if (string.IsNullOrWhiteSpace(characterSet)) contentEncoding = Encoding.Default;
-                    else contentEncoding = Encoding.GetEncoding(characterSet);
+                    else
+                    {
+                        try
+                        {
+                            contentEncoding = Encoding.GetEncoding(characterSet);
+                        }
+                        catch (ArgumentException)   // charset name unknown to the runtime
+                        {
+                            contentEncoding = Encoding.Default;
+                        }
+                    }
                     downloadResult.contentEncoding = contentEncoding;
 
                     // READ _BODY_ CONTENT from HTTP response (for 'GET' request)

@@ -18,7 +18,7 @@ namespace OmniCrawler.Tests
             SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             crawlerParams.Log = outputLine => log.Append(outputLine);
             if (crawlerParams.CheckUserAbort == null) crawlerParams.CheckUserAbort = () => false;
-            crawlerParams.startUrl = TestSite.Url;
+            if (crawlerParams.startUrl == null) crawlerParams.startUrl = TestSite.Url;
             crawlerParams.localRootWindows = TestSite.Folder;
             if (crawlerParams.option_allowedExtensions == null) crawlerParams.option_allowedExtensions = "";
             new Global.WebCrawler().CrawlerExecute(crawlerParams);
@@ -32,10 +32,12 @@ namespace OmniCrawler.Tests
             return File.ReadAllText(Path.Combine(TestSite.Host, path));
         }
 
-        [Fact]
-        public void Convert_LinksForOfflineSurfing()
+        [Theory]
+        [InlineData(TestSite.Url)]
+        [InlineData(TestSite.UrlPort8080)]      // same local folder and offline links
+        public void Convert_LinksForOfflineSurfing(string startUrl)
         {
-            Clone(new Global.WebCrawler.CrawlerParams { depthMax = 3 });
+            Clone(new Global.WebCrawler.CrawlerParams { depthMax = 3, startUrl = startUrl });
 
             string index = Read("index.html");
             Assert.Contains("href=\"blog/index.htm\"", index);          // index file found by probing
@@ -44,6 +46,9 @@ namespace OmniCrawler.Tests
             Assert.Contains("href=\"mailto:a@b.c\"", index);
             Assert.Contains("href=\"javascript:void(0)\"", index);
             Assert.Contains("href=\"page2.html\"", index);
+            Assert.Contains("href=\"my%20file.html\">encoded", index);    // stored under its unescaped name
+            Assert.True(Stored("my file.html"));
+            Assert.True(Stored("odd.html"));                                // charset unknown to the runtime
             Assert.Contains("href=\"../MyPage404int.html\">4", Read("sub/deep.html"));   // level 4 isn't stored
             Assert.Contains("url(\"../img/bg.png\")", Read("css/style.css"));
         }

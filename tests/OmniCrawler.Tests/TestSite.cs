@@ -11,12 +11,14 @@ using Xunit;
 namespace OmniCrawler.Tests
 {
     //--------------------------------------------------------------------------
-    // TEST SITE ON http://127.0.0.1/ (port 80: the crawler names the local folder after the host without port)
+    // TEST SITE ON http://127.0.0.1/ AND http://127.0.0.1:8080/ (the crawler names the local folder after the host without port)
     //
-    // level 1: /index.html   level 2: /page2.html, /blog/ (only index.htm), /missing.html (404)   level 3: /sub/deep.html   level 4: /sub/deeper.html
+    // level 1: /index.html   level 2: /page2.html, /blog/ (only index.htm), /missing.html (404), /my%20file.html, /odd.html (unknown charset)
+    // level 3: /sub/deep.html   level 4: /sub/deeper.html
     internal static class TestSite
     {
         internal const string Url = "http://127.0.0.1/";
+        internal const string UrlPort8080 = "http://127.0.0.1:8080/";
         internal static readonly string Folder = Path.Combine(Path.GetTempPath(), "OmniCrawler.Tests");
         internal static readonly string Host = Path.Combine(Folder, "127.0.0.1");
 
@@ -26,7 +28,9 @@ namespace OmniCrawler.Tests
                 "<html><head><link href=\"css/style.css\" rel=\"stylesheet\"><script src=\"js/app.js\"></script></head><body>" +
                 "<img src=\"img/logo.png\"><a href=\"page2.html\">2</a><a href=\"blog/\">blog</a><a href=\"missing.html\">missing</a>" +
                 "<a href=\"http://example.org/x.html\">ext</a><a href=\"mailto:a@b.c\">mail</a><a href=\"javascript:void(0)\">js</a>" +
-                "<a href=\"fonts/f.woff\">font</a></body></html>" } },
+                "<a href=\"fonts/f.woff\">font</a><a href=\"my%20file.html\">encoded</a><a href=\"odd.html\">odd</a></body></html>" } },
+            { "/my%20file.html", new[] { "text/html; charset=utf-8", "<html>my file</html>" } },
+            { "/odd.html", new[] { "text/html; charset=no-such-charset", "<html>odd</html>" } },
             { "/page2.html", new[] { "text/html; charset=utf-8", "<html><link href=\"css/page2.css\" rel=\"stylesheet\"><a href=\"sub/deep.html\">3</a></html>" } },
             { "/sub/deep.html", new[] { "text/html; charset=utf-8", "<html><a href=\"deeper.html\">4</a></html>" } },
             { "/sub/deeper.html", new[] { "text/html; charset=utf-8", "<html>level 4</html>" } },
@@ -46,6 +50,7 @@ namespace OmniCrawler.Tests
             if (listener != null) return;
             listener = new HttpListener();
             listener.Prefixes.Add(Url);
+            listener.Prefixes.Add(UrlPort8080);
             listener.Start();
             new Thread(Serve) { IsBackground = true }.Start();
         }
@@ -57,7 +62,7 @@ namespace OmniCrawler.Tests
                 HttpListenerContext context = listener.GetContext();
                 HttpListenerResponse response = context.Response;
                 string[] file;
-                if (!files.TryGetValue(context.Request.Url.AbsolutePath, out file))
+                if (!files.TryGetValue(context.Request.RawUrl, out file))
                 {
                     response.StatusCode = 404;
                     response.Close();
