@@ -675,8 +675,8 @@ namespace OmniCrawler
                 private static bool CreateDirectoryDISK(string localFullpath)
                 {
                     // before writing any file _create all necessary local directories_ (for this Worker!)
-                    int indexWin = localFullpath.LastIndexOf(Path.DirectorySeparatorChar);      // path uses the platform's separator
-                    string local = localFullpath.Substring(0, indexWin);    // local = .... to the last path separator
+                    int indexWin = localFullpath.LastIndexOf(Path.DirectorySeparatorChar);      // windows path uses back slash
+                    string local = localFullpath.Substring(0, indexWin);    // local = .... to the last back slash
                     try
                     {
                         Directory.CreateDirectory(local);
