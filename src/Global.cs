@@ -189,7 +189,7 @@ namespace OmniCrawler
 
             //--------------------------------------------------------------------------
             // Process 1 Match RESULT
-            private static Link Process1LinkMatch(Match match, string urlReferer, int crawlwerDepth)
+            private static Link Process1LinkMatch(Match match, string urlReferer, int crawlerDepth)
             {
                 Link link = newStruct_Link();
 
@@ -228,7 +228,7 @@ namespace OmniCrawler
                 link.beginLink = group.Index;
                 link.endLink = link.beginLink + link_Length - 1;             // no +1 because ex. start=12 len=1 --> end=12
                 link.isExternal = uriAbs.Host != startHost;         // names are case insensitive
-                link.crawlerDepth = crawlwerDepth;
+                link.crawlerDepth = crawlerDepth;
                 PathAndFilename pf = Worker.ExtractPathAndFilename(uriAbs);
                 if (pf.fileName != null)
                 {
@@ -1235,11 +1235,11 @@ namespace OmniCrawler
 
                         // iterate raw match collection
                         int count = matches.Count;
-                        int v = link.crawlerDepth + 1;      // increase crawlerDepth per Level of links
+                        int crawlerDepth = link.crawlerDepth + 1;      // increase crawlerDepth per Level of links
                         Link foundLink;
                         foreach (Match match in matches)
                         {
-                            foundLink = Process1LinkMatch(match, urlReferer: urlAbs, crawlwerDepth: v);
+                            foundLink = Process1LinkMatch(match, urlReferer: urlAbs, crawlerDepth: crawlerDepth);
                             if (foundLink.urlAbs != null) 
                             {
                                 if (!foundLink.isExternal) PutInto_ProcessURLs_List(foundLink);
