@@ -936,7 +936,7 @@ namespace OmniCrawler
 
                         // build URL and prepare WebRequest for testing if index filename works for the URL
                         urlProbe = pathApp + refilename + queryApp;
-                        httpRequest = (HttpWebRequest)WebRequest.CreateHttp(urlProbe);   // system (default) proxy is supposed
+                        httpRequest = WebRequest.CreateHttp(urlProbe);   // system (default) proxy is supposed
                         if (httpRequest == null)
                         {
                             state = WorkerState.completingNOK;
@@ -997,7 +997,7 @@ namespace OmniCrawler
                     downloadResult = newStruct_DownloadResult();
 
                     // BUILD URL, build and prepare WebRequest for 1st stage clone program: Validate HTTP request
-                    httpRequest = (HttpWebRequest)WebRequest.CreateHttp(urlAbs);   // system (default) proxy is supposed
+                    httpRequest = WebRequest.CreateHttp(urlAbs);   // system (default) proxy is supposed
                     if (httpRequest == null)
                     {
                         state = WorkerState.completingNOK;
@@ -1088,7 +1088,7 @@ namespace OmniCrawler
                     downloadResult = newStruct_DownloadResult();
 
                     // BUILD URL, build and prepare WebRequest for 2nd stage clone program: download by GET
-                    httpRequest = (HttpWebRequest)WebRequest.CreateHttp(urlAbs);   // system (default) proxy is supposed
+                    httpRequest = WebRequest.CreateHttp(urlAbs);   // system (default) proxy is supposed
                     if (httpRequest == null)
                     {
                         state = WorkerState.completingNOK;
@@ -1398,7 +1398,7 @@ namespace OmniCrawler
 
                 string format = "###,###,###,###,##0";
                 string outputLine1 = fc.ToString(format) + " files,  ";
-                string outputLine2 = (System.Math.Round(1000.00 * ((double)bc / 1048576.0)) / 1000).ToString("###,###,##0.00") + " Megabyte,  ";
+                string outputLine2 = (System.Math.Round(1000.00 * (bc / 1048576.0)) / 1000).ToString("###,###,##0.00") + " Megabyte,  ";
                 string outputLine3 = seconds.ToString(format) + " seconds";
                 Log("\r\n\r\n" + outputLine1 + outputLine2 + outputLine3);
                 if (isTest)
